@@ -366,6 +366,7 @@ namespace IT_READER
                 Close();
             else
                 communication.setReaderPort(portSelect.device);
+            portSelect.Dispose();
         }
 
         private void frmMain_Shown(object sender, System.EventArgs e)
@@ -432,14 +433,14 @@ namespace IT_READER
             enableRead(false);
             SolnoRel.packetNET_UNIT unitRequest = new SolnoRel.packetNET_UNIT();
             SolnoRel.packetNET_UNIT unitReply = new SolnoRel.packetNET_UNIT();
+            IntelligentTransducer.Transducer newTransducer;
             try
             {
                 communication.exchangePacket(unitRequest, unitReply, 500);
-                // The new transducer is assigned before channels are fetched, so if a channel
-                // request fails the field holds a transducer whose remaining channels are
-                // unfilled.
-                transducer = new IntelligentTransducer.Transducer();
-                transducer.fillFromPacket(unitReply);
+                // The new transducer replaces the field only once all its channels are fetched, so
+                // after a failed request the field still matches the channel list shown.
+                newTransducer = new IntelligentTransducer.Transducer();
+                newTransducer.fillFromPacket(unitReply);
             }
             catch (SolnoRel.error ex)
             {
@@ -453,7 +454,7 @@ namespace IT_READER
             {
                 // Channel details are requested one by one by index, each with a 500 ms timeout;
                 // the first error stops the loop and the list is not redrawn.
-                for (int i = 0; i < transducer.channels.Count; i++)
+                for (int i = 0; i < newTransducer.channels.Count; i++)
                 {
                     // The same request and reply objects are reused for every channel; only the
                     // channel number changes between exchanges.
@@ -461,7 +462,7 @@ namespace IT_READER
                     communication.exchangePacket(channelRequest, channelReply, 500);
                     IntelligentTransducer.Channel channel = new IntelligentTransducer.Channel();
                     channel.fillFromPacket(channelReply);
-                    transducer.channels[i] = channel;
+                    newTransducer.channels[i] = channel;
                 }
                 tslInfo.Text = "OK";
             }
@@ -470,6 +471,7 @@ namespace IT_READER
                 tslInfo.Text = ex.Message;
                 return;
             }
+            transducer = newTransducer;
             showTransducerData(transducer);
         }
 
@@ -550,8 +552,8 @@ namespace IT_READER
                 else
                     lstRead.Items.Add("Error: " + string.Format("{0:X4}", reply.error));
 
-                // The value is passed to the stats window even when the reply reported an error.
-                if (stats != null)
+                // Only a reading without error is passed to the stats window.
+                if (stats != null && reply.error == 0)
                     stats.addSample(reply.value);
                 // Selecting the last item scrolls the list so the newest reading stays visible.
                 lstRead.SelectedIndex = lstRead.Items.Count - 1;
@@ -573,15 +575,13 @@ namespace IT_READER
             if (chkAutoRead.Checked)
             {
                 uint seconds;
-                // Text that is empty or not a non-negative whole number falls back to 10 seconds
-                // and is written back to the box.
-                if (!uint.TryParse(edtAutoRead.Text, out seconds))
+                // Text that is empty or not a whole number from 1 to int.MaxValue / 1000 falls back
+                // to 10 seconds and is written back to the box, so the interval stays a positive int.
+                if (!uint.TryParse(edtAutoRead.Text, out seconds) || seconds == 0 || seconds > int.MaxValue / 1000)
                 {
                     seconds = 10;
                     edtAutoRead.Text = "10";
                 }
-                // Zero seconds gives an interval of 0, which the Windows Forms timer rejects;
-                // large values can overflow the int product.
                 tmrRead.Interval = (int)seconds * 1000;
                 tmrRead.Enabled = true;
             }

@@ -66,6 +66,8 @@ public class deviceRS232:
         }
         catch( Exception e )
        {
+           // A port that failed to open is not kept, so later calls see no port.
+           port = null;
            return false;
         }
     }

@@ -83,6 +83,8 @@ public class deviceRS485:
         }
         catch( Exception )
         {
+            // A port that failed to open is not kept, so later calls see no port.
+            port = null;
             return false;
         }
     }
@@ -185,6 +187,11 @@ public class deviceRS485:
         if( port==null )
             return false;
 
+        // A pending echo is consumed here so it never appears as received data; it is read
+        // before the line turns around, so the last byte has left the transmitter.
+        if( !checkEcho() )
+            return false;
+
         // Drop to receive mode before reading, otherwise the other side cannot answer.
         if( port.DtrEnable )
         {
@@ -192,10 +199,6 @@ public class deviceRS485:
             port.RtsEnable = false;
             Thread.Sleep(1);
         }
-
-        // A pending echo is consumed here so it never appears as received data.
-        if( !checkEcho() )
-            return false;
 
         // Get a new set of data if needed.
         if( inBufferNext >= inBufferLength )

@@ -95,6 +95,12 @@ namespace IT_READER.Tests
             Assert.Equal("15-Mar-2026", control<TextBox>("txtCalibration").Text);
             Assert.Equal("15-Mar-2027", control<TextBox>("txtExpiry").Text);
             Assert.Equal(new object[] { "0: PT100", "1: MPX4250" }, control<ComboBox>("lstChannel").Items.Cast<object>());
+
+            using (new transducerEnd(request => request.type == 1 ? transducer(request) : new packetNET_READ()))
+                form.call(main, "btnRefresh_Click");
+            Assert.Equal("Bad message type", control<ToolStripStatusLabel>("tslInfo").Text);
+            control<ComboBox>("lstChannel").SelectedIndex = 0;
+            Assert.Equal("PT100", control<TextBox>("txtUnit").Text);
         }
 
         [Fact]
@@ -141,6 +147,10 @@ namespace IT_READER.Tests
 
             control<CheckBox>("chkAutoRead").Checked = false;
             Assert.False(tmrRead.Enabled);
+
+            control<TextBox>("edtAutoRead").Text = "0";
+            control<CheckBox>("chkAutoRead").Checked = true;
+            Assert.Equal(10000, tmrRead.Interval);
         }
 
         [Fact]

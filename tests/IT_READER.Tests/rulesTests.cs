@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using IntelligentTransducer;
@@ -121,6 +122,24 @@ namespace IT_READER.Tests
             send(0x55, 0x66);
             Assert.True(port.getByte(ref b));
             Assert.Equal(0x66, b);
+        }
+
+        [Theory]
+        [InlineData(typeof(deviceRS232))]
+        [InlineData(typeof(deviceRS485))]
+        public void aListedPortThatFailsToOpenIsNotKept(Type driverType)
+        {
+            File.WriteAllText("/dev/ttyUSB29", "");
+            device port = (device)Activator.CreateInstance(driverType);
+            try
+            {
+                Assert.False(port.open(Array.IndexOf(port.listDevices(), "/dev/ttyUSB29"), 9600));
+                Assert.False(port.putByte(1));
+            }
+            finally
+            {
+                File.Delete("/dev/ttyUSB29");
+            }
         }
 
         [Theory]
