@@ -260,7 +260,7 @@ namespace SolnoRel
             DateTime baseTime=new DateTime(2000, 1, 1);
             // Times before the base date give a negative count that wraps when cast to uint;
             // fractions of a second are dropped.
-            uint timeStamp=(uint)((time.Ticks-baseTime.Ticks)/10000000);
+            uint timeStamp=(uint)((time.Ticks-baseTime.Ticks)/TimeSpan.TicksPerSecond);
             contentWriteUInt32(timeStamp, offset);
         }
         /// <summary>
@@ -362,7 +362,7 @@ namespace SolnoRel
             uint timeStamp=contentReadUInt32(offset);
             // Inverse of contentWriteDateTime: the stored seconds are added to 2000-01-01, so
             // 86400 reads back as 2000-01-02.
-            return baseTime.AddSeconds((double)timeStamp);
+            return baseTime.AddSeconds(timeStamp);
         }
     }
 }
