@@ -64,7 +64,7 @@ public class deviceRS232:
             baudRate = baud;
             return true;
         }
-        catch( Exception e )
+        catch( Exception )
        {
            // A port that failed to open is not kept, so later calls see no port.
            port = null;
@@ -147,7 +147,7 @@ public class deviceRS232:
             // Reads at most 64 bytes, whatever is already available; a timeout means none waiting.
             inBufferLength = (uint)port.Read( inBuffer, 0, (int)inBufferSize );
         }
-        catch( TimeoutException e )
+        catch( TimeoutException )
         {
             inBufferLength = 0;
         }
